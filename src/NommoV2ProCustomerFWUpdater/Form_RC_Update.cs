@@ -66,7 +66,7 @@ namespace NommoV2ProCustomerFWUpdater
             this.buttonCancel.Text = NommoV2ProCustomerFWUpdater.Localization.ResourceStr.cancel;
             this.buttonNext.Text = NommoV2ProCustomerFWUpdater.Localization.ResourceStr.update;
 
-            if (this.backgroundWorker_transfer_timeout.IsBusy)
+            if (!this.backgroundWorker_transfer_timeout.IsBusy)
             {
                 this.backgroundWorker_transfer_timeout.RunWorkerAsync();
             }

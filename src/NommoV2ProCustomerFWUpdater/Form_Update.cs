@@ -20,7 +20,7 @@ namespace NommoV2ProCustomerFWUpdater
     /// <summary>
     /// The class of the form, including all the user defined methods and event handler.
     /// </summary>
-    public class Form_Update : System.Windows.Forms.Form
+    public partial class Form_Update : System.Windows.Forms.Form
     {        
         private Point lastPoint;
         private IxtelinProtocolInterface ixtelin = new IxtelinProtocolInterface();
@@ -65,7 +65,7 @@ namespace NommoV2ProCustomerFWUpdater
 
         private DateTime mStartTime = DateTime.Now;
 
-        private BLE_Common.eSTATE state = BLE_Common.eSTATE.STATE_NO_UPDATE;
+        private BLE_Common.eSTATE state = BLE_Common.eSTATE.STATE_IDLE;
 
         private bool mbUpgrade = false;
         private int mRetryTimes = 0;

@@ -1,0 +1,140 @@
+// Stand-in control pod for the Secure DFU control-point protocol that Form_RC_Update speaks.
+// Device-file line: dfu NAME SERVICE-UUID CONTROL-POINT-UUID PACKET-UUID [badcrc=1] [stop=N]
+//   badcrc=1  the first CRC it reports is wrong
+//   stop=N    once, after N packet bytes, it stops answering until it is connected again
+using System;
+using System.Collections.Generic;
+using System.IO;
+using Force.Crc32;
+
+namespace StandIn
+{
+    internal sealed class DfuPod : Peripheral
+    {
+        private const byte Create = 0x01;
+        private const byte CrcGet = 0x03;
+        private const byte Execute = 0x04;
+        private const byte Select = 0x06;
+        private const byte Response = 0x60;
+        private const byte Success = 0x01;
+
+        // Object sizes for the init packet (type 1) and the firmware (type 2).
+        private static readonly int[] MaximumSize = { 0, 128, 512 };
+
+        private readonly Guid controlPoint;
+        private readonly Guid packet;
+        private readonly string output;
+        private readonly List<byte>[] kept = { null, new List<byte>(), new List<byte>() };
+        private readonly List<byte> current = new List<byte>();
+        private int currentType = 1;
+        private bool badCrc;
+        private long stopAfter;
+        private long received;
+        private bool silent;
+
+        public DfuPod(ulong address, string name, Options options, string output)
+            : base(address, name, options.Uuid(0), options.Uuid(1), options.Uuid(2))
+        {
+            controlPoint = options.Uuid(1);
+            packet = options.Uuid(2);
+            badCrc = options.Number("badcrc", 0) == 1;
+            stopAfter = options.Number("stop", -1);
+            this.output = output;
+        }
+
+        /// <summary>
+        /// A new connection answers again and forgets the object that was not executed.
+        /// </summary>
+        protected override void OnConnect()
+        {
+            silent = false;
+            current.Clear();
+        }
+
+        protected override void OnWrite(Guid target, byte[] data)
+        {
+            if (silent || data.Length == 0)
+            {
+                return;
+            }
+            if (target == packet)
+            {
+                current.AddRange(data);
+                received += data.Length;
+                if (stopAfter >= 0 && received >= stopAfter)
+                {
+                    stopAfter = -1;
+                    silent = true;
+                    Report("stops answering after " + received + " packet bytes");
+                }
+                return;
+            }
+            switch (data[0])
+            {
+                case Select:
+                    currentType = data[1];
+                    current.Clear();
+                    Answer(Select, BitConverter.GetBytes((uint)MaximumSize[currentType]), Held());
+                    break;
+                case Create:
+                    currentType = data[1];
+                    current.Clear();
+                    Answer(Create);
+                    break;
+                case CrcGet:
+                    byte[] held = Held();
+                    if (badCrc)
+                    {
+                        badCrc = false;
+                        held[4] ^= 0xFF;
+                        Report("answers a wrong CRC");
+                    }
+                    Answer(CrcGet, held);
+                    break;
+                case Execute:
+                    bool last = current.Count < MaximumSize[currentType];
+                    kept[currentType].AddRange(current);
+                    current.Clear();
+                    if (currentType == 2 && last)
+                    {
+                        Store();
+                    }
+                    Answer(Execute);
+                    break;
+            }
+        }
+
+        /// <summary>
+        /// Offset and CRC-32 of all it holds of the current type, each four bytes little-endian.
+        /// </summary>
+        private byte[] Held()
+        {
+            var all = new List<byte>(kept[currentType]);
+            all.AddRange(current);
+            var result = new byte[8];
+            PutUInt32(result, 0, (uint)all.Count);
+            PutUInt32(result, 4, Crc32Algorithm.Compute(all.ToArray()));
+            return result;
+        }
+
+        private void Answer(byte opcode, params byte[][] fields)
+        {
+            var message = new List<byte> { Response, opcode, Success };
+            foreach (byte[] field in fields)
+            {
+                message.AddRange(field);
+            }
+            Notify(controlPoint, message.ToArray());
+        }
+
+        private void Store()
+        {
+            Directory.CreateDirectory(output);
+            string init = Path.Combine(output, Name + ".dat");
+            string firmware = Path.Combine(output, Name + ".bin");
+            File.WriteAllBytes(init, kept[1].ToArray());
+            File.WriteAllBytes(firmware, kept[2].ToArray());
+            Report(string.Format("stored init packet ({0} bytes) to {1} and firmware ({2} bytes) to {3}", kept[1].Count, init, kept[2].Count, firmware));
+        }
+    }
+}

@@ -866,6 +866,7 @@ namespace NommoV2ProCustomerFWUpdater
                 bleTemp.BleDevice.CharacteristicValueChanged -= Sender_CharacteristicValueChanged;
                 bleTemp.BleDevice.Disconnect();
                 is_first_connect = false;
+                ble_is_connected = false;
                 // A short pause after the disconnect, before scanning starts again.
                 Thread.Sleep(100);
 
@@ -873,6 +874,7 @@ namespace NommoV2ProCustomerFWUpdater
             }
             else
             {
+                Common.NextPage = PageIndex.Close;
                 Close();
             }
         }

@@ -1,5 +1,6 @@
 using System;
 using System.Drawing;
+using System.IO;
 
 namespace MelriZa
 {
@@ -20,7 +21,7 @@ namespace MelriZa
     public static class Common
     {
         // The firmware package, built from Package/FWPackage.resx, beside the program.
-        public static string resfile = AppDomain.CurrentDomain.BaseDirectory + "FWPackage.resources";
+        public static string resfile = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "FWPackage.resources");
         public static bool englishver = true;
         public static bool fordummy = false;
         public static UpdateInfo updateInfo;

@@ -1,0 +1,58 @@
+using System.IO;
+using System.Windows.Forms;
+using MelriZa;
+using NommoV2ProCustomerFWUpdater.Localization;
+using Xunit;
+
+namespace NommoV2ProCustomerFWUpdater.Tests
+{
+    public class PodTests
+    {
+        private static void AssertPodReceivedPackage(Wizard wizard, string name)
+        {
+            var info = new UpdateInfo();
+            Assert.Equal(info.initial_data, File.ReadAllBytes(Path.Combine(wizard.Folder, name + ".dat")));
+            Assert.Equal(info.fw_file_data, File.ReadAllBytes(Path.Combine(wizard.Folder, name + ".bin")));
+        }
+
+        private static Form_RC_Update OpenPodPage(Wizard wizard)
+        {
+            var page = wizard.Page<Form_Update>();
+            Wizard.Click(page, "buttonNext", ResourceStr.next);
+            var pod = wizard.Page<Form_RC_Update>();
+            Wizard.WaitUntil(() => Wizard.Shows(pod, "label_cur_ver"));
+            Assert.Equal(ResourceStr.podversion + " 1.0.0.0", Wizard.Text(pod, "label_cur_ver"));
+            Wizard.Click(pod, "buttonNext", ResourceStr.update);
+            return pod;
+        }
+
+        [Fact]
+        public void PodAloneBehindIsUpdated_AWrongCrcResendsTheObject()
+        {
+            using (var wizard = new Wizard(Wizard.Versions("1.3.0.0", "1.2.0.0", "1.0.0.0") + "dfu SAMPLE-POD-B " + Wizard.Dfu + " badcrc=1"))
+            {
+                var pod = OpenPodPage(wizard);
+                Assert.Contains(ResourceStr.Done, wizard.Answer(DialogResult.OK));
+                wizard.WaitEnd();
+
+                Assert.Equal(1, Wizard.Field<int>(pod, "mRetrySend"));
+                AssertPodReceivedPackage(wizard, "SAMPLE-POD-B");
+            }
+        }
+
+        [Fact]
+        public void PodThatStopsAnsweringFails_RetryReconnectsAndCompletes()
+        {
+            using (var wizard = new Wizard(Wizard.Versions("1.3.0.0", "1.2.0.0", "1.0.0.0") + "dfu SAMPLE-POD-C " + Wizard.Dfu + " stop=1500"))
+            {
+                var pod = OpenPodPage(wizard);
+                Assert.Contains(ResourceStr.updatefail, wizard.Answer(DialogResult.Retry));
+
+                Wizard.Click(pod, "buttonNext", ResourceStr.update);
+                Assert.Contains(ResourceStr.Done, wizard.Answer(DialogResult.OK));
+                wizard.WaitEnd();
+                AssertPodReceivedPackage(wizard, "SAMPLE-POD-C");
+            }
+        }
+    }
+}

@@ -43,8 +43,7 @@ namespace NommoV2ProCustomerFWUpdater.Tests
                 WaitForUpdatePage(page, "1.3.0.0");
 
                 var pod = wizard.Page<Form_RC_Update>();
-                Wizard.WaitUntil(() => Wizard.Shows(pod, "label_cur_ver"));
-                Assert.Equal(ResourceStr.podversion + " 1.0.0.0", Wizard.Text(pod, "label_cur_ver"));
+                Wizard.WaitUntil(() => Wizard.Text(pod, "label_cur_ver") == ResourceStr.podversion + " 1.0.0.0");
                 Wizard.Click(pod, "buttonNext", ResourceStr.update);
                 Assert.Contains(ResourceStr.Done, wizard.Answer(DialogResult.OK));
                 wizard.WaitEnd();

@@ -20,8 +20,7 @@ namespace NommoV2ProCustomerFWUpdater.Tests
             var page = wizard.Page<Form_Update>();
             Wizard.Click(page, "buttonNext", ResourceStr.next);
             var pod = wizard.Page<Form_RC_Update>();
-            Wizard.WaitUntil(() => Wizard.Shows(pod, "label_cur_ver"));
-            Assert.Equal(ResourceStr.podversion + " 1.0.0.0", Wizard.Text(pod, "label_cur_ver"));
+            Wizard.WaitUntil(() => Wizard.Text(pod, "label_cur_ver") == ResourceStr.podversion + " 1.0.0.0");
             Wizard.Click(pod, "buttonNext", ResourceStr.update);
             return pod;
         }

@@ -18,7 +18,8 @@ namespace NommoV2ProCustomerFWUpdater.Tests
             {
                 var page = wizard.Page<Form_Update>();
                 Assert.Equal("Sample Speaker Set", Common.updateInfo.product_name);
-                Assert.Equal(string.Format(ResourceStr.Title, "SAMPLE SPEAKER SET"), (string)page.Invoke(new Func<string>(() => page.Text)));
+                string title = string.Format(ResourceStr.Title, "SAMPLE SPEAKER SET");
+                Wizard.WaitUntil(() => title == (string)page.Invoke(new Func<string>(() => page.Text)));
                 Assert.Equal(ResourceStr.plugintopower, Wizard.Text(page, "labelStep1"));
 
                 Wizard.Click(page, "buttonNext", ResourceStr.next);

@@ -175,7 +175,8 @@ namespace NommoV2ProCustomerFWUpdater.Tests
                     page.BeginInvoke(new Action(page.Close));
                 }
             }
-            WaitUntil(() => ended, 10);
+            // Without an assertion of its own, so that a test's failure is the one reported.
+            SpinWait.SpinUntil(() => ended, 10000);
             Directory.Delete(Folder, true);
         }
 

@@ -23,23 +23,17 @@ namespace StandIn
 
         private readonly Guid controlPoint;
         private readonly Guid packet;
-        private readonly string output;
         private readonly List<byte>[] kept = { null, new List<byte>(), new List<byte>() };
         private readonly List<byte> current = new List<byte>();
         private int currentType = 1;
         private bool badCrc;
-        private long stopAfter;
-        private long received;
-        private bool silent;
 
         public DfuPod(ulong address, string name, Options options, string output)
-            : base(address, name, options.Uuid(0), options.Uuid(1), options.Uuid(2))
+            : base(address, name, options, output, options.Uuid(1), options.Uuid(2))
         {
             controlPoint = options.Uuid(1);
             packet = options.Uuid(2);
             badCrc = options.Number("badcrc", 0) == 1;
-            stopAfter = options.Number("stop", -1);
-            this.output = output;
         }
 
         /// <summary>
@@ -47,26 +41,19 @@ namespace StandIn
         /// </summary>
         protected override void OnConnect()
         {
-            silent = false;
             current.Clear();
         }
 
         protected override void OnWrite(Guid target, byte[] data)
         {
-            if (silent || data.Length == 0)
+            if (data.Length == 0)
             {
                 return;
             }
             if (target == packet)
             {
                 current.AddRange(data);
-                received += data.Length;
-                if (stopAfter >= 0 && received >= stopAfter)
-                {
-                    stopAfter = -1;
-                    silent = true;
-                    Report("stops answering after " + received + " packet bytes");
-                }
+                Count(data.Length);
                 return;
             }
             switch (data[0])
@@ -129,9 +116,9 @@ namespace StandIn
 
         private void Store()
         {
-            Directory.CreateDirectory(output);
-            string init = Path.Combine(output, Name + ".dat");
-            string firmware = Path.Combine(output, Name + ".bin");
+            Directory.CreateDirectory(Output);
+            string init = Path.Combine(Output, Name + ".dat");
+            string firmware = Path.Combine(Output, Name + ".bin");
             File.WriteAllBytes(init, kept[1].ToArray());
             File.WriteAllBytes(firmware, kept[2].ToArray());
             Report(string.Format("stored init packet ({0} bytes) to {1} and firmware ({2} bytes) to {3}", kept[1].Count, init, kept[2].Count, firmware));

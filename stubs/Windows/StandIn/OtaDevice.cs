@@ -16,36 +16,25 @@ namespace StandIn
 
         private readonly Guid characteristic;
         private readonly bool crcFrames;
-        private readonly string output;
-        private long stopAfter;
-        private bool silent;
 
         private byte[] image = new byte[0];
         private long imageLength;
         private bool intact;
-        private long received;
         private int windowOffset;
         private int windowLength;
         private int framesExpected;
         private int framesReceived;
 
         public OtaDevice(ulong address, string name, Options options, string output)
-            : base(address, name, options.Uuid(0), options.Uuid(1))
+            : base(address, name, options, output, options.Uuid(1))
         {
             characteristic = options.Uuid(1);
             crcFrames = options.Number("crc", 0) == 1;
-            stopAfter = options.Number("stop", -1);
-            this.output = output;
-        }
-
-        protected override void OnConnect()
-        {
-            silent = false;
         }
 
         protected override void OnWrite(Guid target, byte[] data)
         {
-            if (silent || data.Length < 5 || data[0] != Server)
+            if (data.Length < 5 || data[0] != Server)
             {
                 return;
             }
@@ -56,7 +45,6 @@ namespace StandIn
                     image = new byte[0];
                     imageLength = -1;
                     intact = true;
-                    received = 0;
                     Send(1, Tlv(127, BitConverter.GetBytes(0)), Tlv(9, new[] { (byte)(crcFrames ? 1 : 0) }));
                     break;
                 case 2:
@@ -103,17 +91,8 @@ namespace StandIn
                 Array.Resize(ref image, position + length);
             }
             Array.Copy(chunk, 0, image, position, length);
-            received += length;
             ++framesReceived;
-
-            if (stopAfter >= 0 && received >= stopAfter)
-            {
-                stopAfter = -1;
-                silent = true;
-                Report("stops answering after " + received + " image bytes");
-                return;
-            }
-            if (framesReceived < framesExpected)
+            if (!Count(length) || framesReceived < framesExpected)
             {
                 return;
             }
@@ -155,8 +134,8 @@ namespace StandIn
             {
                 return;
             }
-            Directory.CreateDirectory(output);
-            string path = Path.Combine(output, Name + ".bin");
+            Directory.CreateDirectory(Output);
+            string path = Path.Combine(Output, Name + ".bin");
             var flashed = new byte[imageLength];
             Array.Copy(image, flashed, imageLength);
             File.WriteAllBytes(path, flashed);

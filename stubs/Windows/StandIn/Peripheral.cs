@@ -11,13 +11,22 @@ namespace StandIn
     {
         private readonly BlockingCollection<Action> inbox = new BlockingCollection<Action>();
         private readonly Dictionary<Guid, Action<byte[]>> subscribers = new Dictionary<Guid, Action<byte[]>>();
+        private long stopAfter;
+        private long counted;
+        private bool silent;
 
-        protected Peripheral(ulong address, string name, Guid service, params Guid[] characteristics)
+        /// <summary>
+        /// options: the service UUID first; stop=N makes the device stop answering once, after N
+        /// bytes of data, until it is connected again.
+        /// </summary>
+        protected Peripheral(ulong address, string name, Options options, string output, params Guid[] characteristics)
         {
             Address = address;
             Name = name;
-            Service = service;
+            Service = options.Uuid(0);
             Characteristics = characteristics;
+            Output = output;
+            stopAfter = options.Number("stop", -1);
             new Thread(() =>
             {
                 foreach (Action work in inbox.GetConsumingEnumerable())
@@ -35,7 +44,16 @@ namespace StandIn
 
         public Guid[] Characteristics { get; }
 
-        public void Open() => inbox.Add(OnConnect);
+        /// <summary>
+        /// The folder where the device writes what it received.
+        /// </summary>
+        protected string Output { get; }
+
+        public void Open() => inbox.Add(() =>
+        {
+            silent = false;
+            OnConnect();
+        });
 
         /// <summary>
         /// The link is gone: nothing more reaches the app.
@@ -56,9 +74,17 @@ namespace StandIn
             }
         }
 
-        public void Write(Guid characteristic, byte[] data) => inbox.Add(() => OnWrite(characteristic, data));
+        public void Write(Guid characteristic, byte[] data) => inbox.Add(() =>
+        {
+            if (!silent)
+            {
+                OnWrite(characteristic, data);
+            }
+        });
 
-        protected abstract void OnConnect();
+        protected virtual void OnConnect()
+        {
+        }
 
         protected abstract void OnWrite(Guid characteristic, byte[] data);
 
@@ -70,6 +96,21 @@ namespace StandIn
                 subscribers.TryGetValue(characteristic, out handler);
             }
             handler?.Invoke(data);
+        }
+
+        /// <summary>
+        /// Counts data received; false once the device has stopped answering.
+        /// </summary>
+        protected bool Count(int bytes)
+        {
+            counted += bytes;
+            if (stopAfter >= 0 && counted >= stopAfter)
+            {
+                stopAfter = -1;
+                silent = true;
+                Report("stops answering after " + counted + " bytes");
+            }
+            return !silent;
         }
 
         protected void Report(string message) => Console.Error.WriteLine("stand-in " + Name + ": " + message);

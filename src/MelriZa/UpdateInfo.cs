@@ -177,9 +177,7 @@ namespace MelriZa
         public byte[] initial_data
         {
             get { return dat_file_data; }
-            // The setter copies from the current data into value rather than storing value. value
-            // must hold at least dat_file_len bytes.
-            set { Array.Copy(dat_file_data, value, dat_file_len); }
+            set { dat_file_data = value; }
         }
 
         public uint initial_data_crc
@@ -206,8 +204,7 @@ namespace MelriZa
         public byte[] fw_file_data
         {
             get { return bin_data; }
-            // Same direction as initial_data: it copies from bin_data into value.
-            set { Array.Copy(bin_data, value, bin_file_len); }
+            set { bin_data = value; }
         }
 
         public uint fw_data_crc
@@ -246,12 +243,14 @@ namespace MelriZa
         /// </summary>
         public bool ParseFWFile(string fw_path, string file_size, string fw_sector)
         {
+            FileStream fw_stream = null;
+            ResourceSet resources = null;
             try
             {
                 // FileMode.Create truncates any existing file at this path.
-                FileStream fw_stream = new FileStream(fw_path, FileMode.Create);
+                fw_stream = new FileStream(fw_path, FileMode.Create);
                 BinaryWriter fw_writer = new BinaryWriter(fw_stream);
-                ResourceSet resources = new ResourceSet(Common.resfile);
+                resources = new ResourceSet(Common.resfile);
                 Int64 str_fw_size = Convert.ToInt64(resources.GetObject(file_size));
                 Int64 file_recv_length = 0;
                 int fw_sector_index = 0;
@@ -265,7 +264,6 @@ namespace MelriZa
                     fw_writer.Write(fw_recv_buffer);
                 }
 
-                // On an exception the stream and the resource set are left open.
                 fw_stream.Close();
                 fw_writer.Close();
                 resources.Close();
@@ -277,6 +275,12 @@ namespace MelriZa
                 Console.WriteLine(e.Message);
                 return false;
                 
+            }
+            finally
+            {
+                // Closed on an exception too; closing again after success does nothing.
+                fw_stream?.Close();
+                resources?.Close();
             }
         }
 

@@ -216,11 +216,11 @@ namespace NommoV2ProCustomerFWUpdater
                 case 1:
                 {
                     bool bRet = ota_cmd_request_upgrade(data);
-                    // The state leaves PREPARE even if parsing fails, so a bad reply does not set
+                    // The state leaves PREPARE only when the reply parses, so a bad reply sets
                     // off the prepare timeout.
-                    state = BLE_Common.eSTATE.STATE_TRANSFERING;
                         if (bRet)
                         {
+                            state = BLE_Common.eSTATE.STATE_TRANSFERING;
                             requestRemoteParameters();
                         }
                         else
@@ -417,11 +417,11 @@ namespace NommoV2ProCustomerFWUpdater
         private void buttonNext_Click(object sender, EventArgs e)
         {
 
-            // This test has no return, so the code below still runs after Close.
             if(state == BLE_Common.eSTATE.STATE_NO_UPDATE || buttonNext.Text == Localization.ResourceStr.close)
             {
                 Common.NextPage = PageIndex.Close;
                 this.Close();
+                return;
             }
 
             if (mbToUpdate == false)
@@ -1265,13 +1265,14 @@ namespace NommoV2ProCustomerFWUpdater
                             {
                                 // Frame without checksum, used when the remote did not report CRC
                                 // support: command 4, the header, the sequence byte, then the
-                                // chunk at byte 6.
-                                bitstream = new byte[10 + itemLength];
+                                // chunk at byte 6. The length counts the sequence byte and the
+                                // chunk (chunk + 1).
+                                bitstream = new byte[6 + itemLength];
                                 bitstream[0] = 9;
                                 bitstream[1] = 4;
                                 bitstream[2] = 128;
-                                bitstream[3] = (byte)(itemLength + 1 + 4);
-                                bitstream[4] = (byte)(((itemLength + 1 + 4) >> 8));
+                                bitstream[3] = (byte)(itemLength + 1);
+                                bitstream[4] = (byte)(((itemLength + 1) >> 8));
                                 bitstream[5] = (byte)(packageOffset % 256);
                                 Array.Copy(item, 0, bitstream, 6, itemLength);
                             }
@@ -1546,14 +1547,14 @@ namespace NommoV2ProCustomerFWUpdater
         }
 
         /// <summary>
-        /// Runs for the life of the form and polls every 50 ms. During a transfer, more than 2 s
+        /// Runs until the form closes and polls every 50 ms. During a transfer, more than 2 s
         /// without sending a chunk restarts the exchange with a new status check. That is allowed
         /// four times; the next timeout fails the update and ends the worker. Outside a transfer, a
-        /// status check that gets no reply within 2 s fails the update.
+        /// status check that gets no reply within 2 s fails the update once.
         /// </summary>
         private void backgroundWorker_transfer_timeout_DoWork(object sender, DoWorkEventArgs e)
         {
-            while (true)
+            while (!backgroundWorker_transfer_timeout.CancellationPending)
             {
                 System.Threading.Thread.Sleep(50);
                 if (mbUpgrade == true)
@@ -1583,6 +1584,7 @@ namespace NommoV2ProCustomerFWUpdater
                     TimeSpan span = System.DateTime.Now - mStartTime;
                     if (span.TotalSeconds > 2)
                     {
+                        state = BLE_Common.eSTATE.STATE_FAIL;
                         OnPreparedTimeout();
                     }
                 }
@@ -1645,7 +1647,6 @@ namespace NommoV2ProCustomerFWUpdater
             {
                 brfi.Delete();
             }
-            // The worker supports cancellation, but its loop never checks CancellationPending.
             if (this.backgroundWorker_transfer_timeout.IsBusy)
             {
                 this.backgroundWorker_transfer_timeout.CancelAsync();
@@ -1668,7 +1669,7 @@ namespace NommoV2ProCustomerFWUpdater
 
         private void button001_MouseLeave(object sender, EventArgs e)
         {
-            button001.BackgroundImage = NommoV2ProCustomerFWUpdater.Properties.Resources.button_cancel_clicked;
+            button001.BackgroundImage = NommoV2ProCustomerFWUpdater.Properties.Resources.button_cancel_normal;
         }
 
 

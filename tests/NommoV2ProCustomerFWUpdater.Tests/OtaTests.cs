@@ -96,6 +96,25 @@ namespace NommoV2ProCustomerFWUpdater.Tests
             }
         }
 
+        /// <summary>
+        /// The prepare timeout fails the update once: its state leaves PREPARE before the failure box.
+        /// </summary>
+        [Fact]
+        public void DeviceThatNeverAnswersTheStatusCheckFailsOnce_CancelEnds()
+        {
+            using (var wizard = new Wizard(Wizard.Versions("1.3.0.0", "1.0.0.0", "1.1.0.0") + "ota SAMPLE-SUB-D " + Wizard.Ota + " crc=1 stop=0"))
+            {
+                var page = wizard.Page<Form_Update>();
+                Wizard.Click(page, "buttonNext", ResourceStr.next);
+                WaitForUpdatePage(page, "1.2.0.0");
+
+                Wizard.WaitUntil(() => Wizard.MessageBoxOpen);
+                Assert.Equal(BLE_Common.eSTATE.STATE_FAIL, Wizard.Field<BLE_Common.eSTATE>(page, "state"));
+                Assert.Contains(ResourceStr.updatefail, wizard.Answer(DialogResult.Cancel));
+                wizard.WaitEnd();
+            }
+        }
+
         [Theory]
         [InlineData(new byte[] { 9, 1, 128, 11, 0, 127, 4, 0, 0, 0, 0, 0, 9, 1, 0, 1 }, true)]
         [InlineData(new byte[] { 9, 1, 128, 11, 0, 126, 4, 0, 0, 0, 0, 0, 9, 1, 0, 1 }, false)]

@@ -22,6 +22,7 @@ namespace NommoV2ProCustomerFWUpdater.Tests
         public const string Dfu = "0000fe59-0000-1000-8000-00805f9b34fb 8ec90001-f315-4f60-9fb8-838830daea50 8ec90002-f315-4f60-9fb8-838830daea50";
 
         // Windows Forms on Mono serves one UI thread in a process, so every run takes its turn on it.
+        private static Thread uiThread;
         private static readonly BlockingCollection<Action> Runs = StartUiThread();
         private volatile bool ended;
 
@@ -61,6 +62,7 @@ namespace NommoV2ProCustomerFWUpdater.Tests
                     run();
                 }
             });
+            uiThread = ui;
             ui.SetApartmentState(ApartmentState.STA);
             ui.IsBackground = true;
             ui.Start();
@@ -147,12 +149,13 @@ namespace NommoV2ProCustomerFWUpdater.Tests
         }
 
         /// <summary>
-        /// Waits for a message box, then answers it; returns its text.
+        /// Waits for a message box, which must run on the UI thread, then answers it; returns its text.
         /// </summary>
         public string Answer(DialogResult answer)
         {
             Form box = null;
             WaitUntil(() => (box = Open().FirstOrDefault(IsMessageBox)) != null, 60);
+            Assert.Same(uiThread, box.Invoke(new Func<Thread>(() => Thread.CurrentThread)));
             // The message is drawn by the box, not held by a control.
             string text = string.Join(" ", box.GetType().GetFields(BindingFlags.Instance | BindingFlags.NonPublic)
                 .Where(f => f.FieldType == typeof(string)).Select(f => f.GetValue(box)));
@@ -179,6 +182,8 @@ namespace NommoV2ProCustomerFWUpdater.Tests
             SpinWait.SpinUntil(() => ended, 10000);
             Directory.Delete(Folder, true);
         }
+
+        public static bool MessageBoxOpen => Open().Any(IsMessageBox);
 
         private static bool IsMessageBox(Form form) => form.GetType().Name == "MessageBoxForm";
 

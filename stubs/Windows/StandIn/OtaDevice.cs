@@ -1,7 +1,7 @@
 // Stand-in subwoofer or speaker for the vendor OTA protocol (server 9) that Form_Update speaks.
 // Device-file line: ota NAME SERVICE-UUID CHARACTERISTIC-UUID [crc=0|1] [stop=N]
 //   crc=1   the device reports feature bit 0 and takes frames with a CRC (command 11), else command 4
-//   stop=N  once, after N image bytes, it stops answering until it is connected again
+//   stop=N  once, after N image bytes, it stops answering until it is connected again (0: at once)
 using System;
 using System.IO;
 using Force.Crc32;
@@ -71,11 +71,12 @@ namespace StandIn
         /// </summary>
         private void Receive(byte[] data, bool withCrc)
         {
-            int length = data[3] + (data[4] << 8) - 5;
-            int sequence = data[5];
+            // The length field counts the sequence byte, the CRC if there is one, and the chunk.
             int start = withCrc ? 10 : 6;
+            int length = data[3] + (data[4] << 8) - (start - 5);
+            int sequence = data[5];
             int position = windowOffset + sequence * UnitSize;
-            if (length < 0 || start + length > data.Length || length != Math.Min(UnitSize, windowLength - sequence * UnitSize))
+            if (length < 0 || start + length != data.Length || length != Math.Min(UnitSize, windowLength - sequence * UnitSize))
             {
                 intact = false;
                 return;

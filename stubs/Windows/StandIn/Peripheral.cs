@@ -17,7 +17,7 @@ namespace StandIn
 
         /// <summary>
         /// options: the service UUID first; stop=N makes the device stop answering once, after N
-        /// bytes of data, until it is connected again.
+        /// bytes of data, until it is connected again; stop=0 from its first connection on.
         /// </summary>
         protected Peripheral(ulong address, string name, Options options, string output, params Guid[] characteristics)
         {
@@ -52,6 +52,7 @@ namespace StandIn
         public void Open() => inbox.Add(() =>
         {
             silent = false;
+            Count(0);
             OnConnect();
         });
 

@@ -348,18 +348,27 @@ namespace NommoV2ProCustomerFWUpdater
                         }
                         else
                         {
+                            // The device's data is resumed only if its CRC matches the init data up
+                            // to its offset; otherwise the init packet is sent again from zero.
+                            byte[] held_data = new byte[transfer_offset];
+                            Array.Copy(Common.updateInfo.initial_data, held_data, transfer_offset);
+                            var heldHash = new Crc32Algorithm().ComputeHash(held_data);
+                            if (transfer_crc != (UInt32)(heldHash[0] * 0x1000000 + heldHash[1] * 0x10000 + heldHash[2] * 0x100 + heldHash[3]))
+                            {
+                                transfer_offset = 0;
+                            }
+
                             // Shrinks the object to the final partial chunk when exactly the
                             // remainder is left. For example, with a length of 300 and a maximum
                             // of 128 the remainder is 44. At offset 256, 44 bytes remain, so a
                             // 44-byte object is created.
-                            if (init_maximum_size > Common.updateInfo.initial_data_len % init_maximum_size &&
+                            if (Common.updateInfo.initial_data_len % init_maximum_size > 0 &&
                                 Common.updateInfo.initial_data_len % init_maximum_size ==
                                 Common.updateInfo.initial_data_len - transfer_offset)
                             {
                                 init_maximum_size = (UInt32)(Common.updateInfo.initial_data_len % init_maximum_size);
                             }
 
-                            // Transfer resumes from the offset the device reports, not from zero.
                             current_transfer_index = (int)transfer_offset;
                             OnPreparedTransferInitialPacket();
                         }
@@ -605,7 +614,10 @@ namespace NommoV2ProCustomerFWUpdater
             cmd[1] = 0x02;
 
             mStartTime = DateTime.Now;
-            await bleTemp.BleDevice.SendCommandWithReponse(cmd);
+            if (!await bleTemp.BleDevice.SendCommandWithReponse(cmd))
+            {
+                OnRetry();
+            }
         }
 
         private async void OnPreparedTransferInitialPacket()
@@ -781,7 +793,7 @@ namespace NommoV2ProCustomerFWUpdater
 
         private void backgroundWorker_transfer_timeout_DoWork(object sender, System.ComponentModel.DoWorkEventArgs e)
         {
-            while (1 == 1)
+            while (!backgroundWorker_transfer_timeout.CancellationPending)
             {
                 Thread.Sleep(50);
                 // The watchdog only acts while a command is waiting for a response. The transfer,
@@ -806,12 +818,25 @@ namespace NommoV2ProCustomerFWUpdater
                 }
 
                 double total = DateTime.Now.Subtract(mStartTime).TotalSeconds;
-                // If no response arrives for more than 3 seconds, the firmware object is requested
-                // again. The seventh timeout fails the update, because mRetryTimes counts up from
-                // 0 and the check fails once it exceeds 5.
+                // If no response arrives for more than 3 seconds, the init packet is selected
+                // again while it is being sent, the firmware select is repeated, and the firmware
+                // object is requested again. The seventh timeout fails the update, because
+                // mRetryTimes counts up from 0 and the check fails once it exceeds 5.
                 if (total > 3)
                 {
-                    OnPreparedTransferFwPacket();
+                    if (state == eSTATE.STATE_SEL_FWDATA)
+                    {
+                        OnSelectFWPacket();
+                    }
+                    else if (state == eSTATE.STATE_SEL_INITPKT || state == eSTATE.STATE_CREATE_INITPKT ||
+                             state == eSTATE.STATE_CHECK_INITPKT || state == eSTATE.STATE_EXCUTE_INITPKT)
+                    {
+                        OnSelectInitialPacket();
+                    }
+                    else
+                    {
+                        OnPreparedTransferFwPacket();
+                    }
                     if (mRetryTimes > 5)
                     {
                         OnUpdatePassOrFail(false);
@@ -851,6 +876,12 @@ namespace NommoV2ProCustomerFWUpdater
 
         private void OnRetry()
         {
+            if (this.InvokeRequired)
+            {
+                this.Invoke(new Action(OnRetry));
+                return;
+            }
+
             // Retry drops the connection and restarts scanning from the first screen. Cancel
             // closes the form.
             if (MessageBox.Show(
@@ -881,7 +912,6 @@ namespace NommoV2ProCustomerFWUpdater
 
         private void Form_Update_FormClosing(object sender, FormClosingEventArgs e)
         {
-            // Cancellation only sets a flag, and the watchdog loop shown here never reads it.
             if (backgroundWorker_transfer_timeout.IsBusy)
             {
                 backgroundWorker_transfer_timeout.CancelAsync();

@@ -53,5 +53,46 @@ namespace NommoV2ProCustomerFWUpdater.Tests
                 AssertPodReceivedPackage(wizard, "SAMPLE-POD-C");
             }
         }
+
+        /// <summary>
+        /// The CRC answer for the init packet is lost: the watchdog selects the init packet again.
+        /// </summary>
+        [Fact]
+        public void PodThatLosesAnAnswerInTheInitPhaseIsAskedAgainAndUpdated()
+        {
+            using (var wizard = new Wizard(Wizard.Versions("1.3.0.0", "1.2.0.0", "1.0.0.0") + "dfu SAMPLE-POD-D " + Wizard.Dfu + " lose=100"))
+            {
+                OpenPodPage(wizard);
+                Assert.Contains(ResourceStr.Done, wizard.Answer(DialogResult.OK));
+                wizard.WaitEnd();
+                AssertPodReceivedPackage(wizard, "SAMPLE-POD-D");
+            }
+        }
+
+        /// <summary>
+        /// A refusal arrives on the radio's thread; the failure box must open on the wizard's.
+        /// </summary>
+        [Fact]
+        public void PodThatRefusesTheFirmwareFails_CancelEnds()
+        {
+            using (var wizard = new Wizard(Wizard.Versions("1.3.0.0", "1.2.0.0", "1.0.0.0") + "dfu SAMPLE-POD-F " + Wizard.Dfu + " refuse=1"))
+            {
+                OpenPodPage(wizard);
+                Assert.Contains(ResourceStr.updatefail, wizard.Answer(DialogResult.Cancel));
+                wizard.WaitEnd();
+            }
+        }
+
+        [Fact]
+        public void PodHoldingPartOfAnOlderInitPacketGetsTheWholeNewOne()
+        {
+            using (var wizard = new Wizard(Wizard.Versions("1.3.0.0", "1.2.0.0", "1.0.0.0") + "dfu SAMPLE-POD-E " + Wizard.Dfu + " stale=100"))
+            {
+                OpenPodPage(wizard);
+                Assert.Contains(ResourceStr.Done, wizard.Answer(DialogResult.OK));
+                wizard.WaitEnd();
+                AssertPodReceivedPackage(wizard, "SAMPLE-POD-E");
+            }
+        }
     }
 }

@@ -1,7 +1,10 @@
 // Stand-in control pod for the Secure DFU control-point protocol that Form_RC_Update speaks.
-// Device-file line: dfu NAME SERVICE-UUID CONTROL-POINT-UUID PACKET-UUID [badcrc=1] [stop=N]
+// Device-file line: dfu NAME SERVICE-UUID CONTROL-POINT-UUID PACKET-UUID [badcrc=1] [stop=N] [lose=N] [stale=N]
 //   badcrc=1  the first CRC it reports is wrong
-//   stop=N    once, after N packet bytes, it stops answering until it is connected again
+//   stop=N    once, after N packet bytes, it stops answering until it is connected again (0: at once)
+//   lose=N    once, after N packet bytes, the next command goes unanswered
+//   stale=N   it starts out holding N bytes of an older init packet
+//   refuse=1  it refuses to execute the last firmware object, as for an image it does not accept
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -17,9 +20,10 @@ namespace StandIn
         private const byte Select = 0x06;
         private const byte Response = 0x60;
         private const byte Success = 0x01;
+        private const byte OperationFailed = 0x0A;
 
-        // Object sizes for the init packet (type 1) and the firmware (type 2).
-        private static readonly int[] MaximumSize = { 0, 128, 512 };
+        // Object sizes for the init packet (type 1, one object) and the firmware (type 2).
+        private static readonly int[] MaximumSize = { 0, 512, 512 };
 
         private readonly Guid controlPoint;
         private readonly Guid packet;
@@ -27,6 +31,9 @@ namespace StandIn
         private readonly List<byte> current = new List<byte>();
         private int currentType = 1;
         private bool badCrc;
+        private bool refuse;
+        private long loseAfter;
+        private long packetBytes;
 
         public DfuPod(ulong address, string name, Options options, string output)
             : base(address, name, options, output, options.Uuid(1), options.Uuid(2))
@@ -34,6 +41,12 @@ namespace StandIn
             controlPoint = options.Uuid(1);
             packet = options.Uuid(2);
             badCrc = options.Number("badcrc", 0) == 1;
+            loseAfter = options.Number("lose", -1);
+            refuse = options.Number("refuse", 0) == 1;
+            for (long n = options.Number("stale", 0); n > 0; n--)
+            {
+                kept[1].Add(0xA5);
+            }
         }
 
         /// <summary>
@@ -54,6 +67,13 @@ namespace StandIn
             {
                 current.AddRange(data);
                 Count(data.Length);
+                packetBytes += data.Length;
+                return;
+            }
+            if (loseAfter >= 0 && packetBytes >= loseAfter)
+            {
+                loseAfter = -1;
+                Report("loses a command");
                 return;
             }
             switch (data[0])
@@ -66,6 +86,11 @@ namespace StandIn
                 case Create:
                     currentType = data[1];
                     current.Clear();
+                    if (currentType == 1)
+                    {
+                        // The init packet is one object: a new one replaces all of it.
+                        kept[1].Clear();
+                    }
                     Answer(Create);
                     break;
                 case CrcGet:
@@ -80,6 +105,12 @@ namespace StandIn
                     break;
                 case Execute:
                     bool last = current.Count < MaximumSize[currentType];
+                    if (currentType == 2 && last && refuse)
+                    {
+                        Report("refuses the firmware");
+                        Notify(controlPoint, new[] { Response, Execute, OperationFailed });
+                        break;
+                    }
                     kept[currentType].AddRange(current);
                     current.Clear();
                     if (currentType == 2 && last)

@@ -1,5 +1,5 @@
 // Stand-in control pod for the Secure DFU control-point protocol that Form_RC_Update speaks.
-// Device-file line: dfu NAME SERVICE-UUID CONTROL-POINT-UUID PACKET-UUID [badcrc=1] [stop=N] [lose=N] [stale=N]
+// Device-file line: dfu NAME SERVICE-UUID CONTROL-POINT-UUID PACKET-UUID [badcrc=1] [stop=N] [lose=N] [stale=N] [refuse=1]
 //   badcrc=1  the first CRC it reports is wrong
 //   stop=N    once, after N packet bytes, it stops answering until it is connected again (0: at once)
 //   lose=N    once, after N packet bytes, the next command goes unanswered

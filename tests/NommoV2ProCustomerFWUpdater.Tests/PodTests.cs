@@ -25,24 +25,37 @@ namespace NommoV2ProCustomerFWUpdater.Tests
             return pod;
         }
 
-        [Fact]
-        public void PodAloneBehindIsUpdated_AWrongCrcResendsTheObject()
+        private static string PodAloneBehind(string name, string option)
         {
-            using (var wizard = new Wizard(Wizard.Versions("1.3.0.0", "1.2.0.0", "1.0.0.0") + "dfu SAMPLE-POD-B " + Wizard.Dfu + " badcrc=1"))
+            return Wizard.Versions("1.3.0.0", "1.2.0.0", "1.0.0.0") + "dfu " + name + " " + Wizard.Dfu + " " + option;
+        }
+
+        /// <summary>
+        /// Runs the pod's update to the Done box and checks what the pod stored; returns the page.
+        /// </summary>
+        private static Form_RC_Update UpdateToDone(string name, string option)
+        {
+            using (var wizard = new Wizard(PodAloneBehind(name, option)))
             {
                 var pod = OpenPodPage(wizard);
                 Assert.Contains(ResourceStr.Done, wizard.Answer(DialogResult.OK));
                 wizard.WaitEnd();
-
-                Assert.Equal(1, Wizard.Field<int>(pod, "mRetrySend"));
-                AssertPodReceivedPackage(wizard, "SAMPLE-POD-B");
+                AssertPodReceivedPackage(wizard, name);
+                return pod;
             }
+        }
+
+        [Fact]
+        public void PodAloneBehindIsUpdated_AWrongCrcResendsTheObject()
+        {
+            var pod = UpdateToDone("SAMPLE-POD-B", "badcrc=1");
+            Assert.Equal(1, Wizard.Field<int>(pod, "mRetrySend"));
         }
 
         [Fact]
         public void PodThatStopsAnsweringFails_RetryReconnectsAndCompletes()
         {
-            using (var wizard = new Wizard(Wizard.Versions("1.3.0.0", "1.2.0.0", "1.0.0.0") + "dfu SAMPLE-POD-C " + Wizard.Dfu + " stop=1500"))
+            using (var wizard = new Wizard(PodAloneBehind("SAMPLE-POD-C", "stop=1500")))
             {
                 var pod = OpenPodPage(wizard);
                 Assert.Contains(ResourceStr.updatefail, wizard.Answer(DialogResult.Retry));
@@ -60,13 +73,7 @@ namespace NommoV2ProCustomerFWUpdater.Tests
         [Fact]
         public void PodThatLosesAnAnswerInTheInitPhaseIsAskedAgainAndUpdated()
         {
-            using (var wizard = new Wizard(Wizard.Versions("1.3.0.0", "1.2.0.0", "1.0.0.0") + "dfu SAMPLE-POD-D " + Wizard.Dfu + " lose=100"))
-            {
-                OpenPodPage(wizard);
-                Assert.Contains(ResourceStr.Done, wizard.Answer(DialogResult.OK));
-                wizard.WaitEnd();
-                AssertPodReceivedPackage(wizard, "SAMPLE-POD-D");
-            }
+            UpdateToDone("SAMPLE-POD-D", "lose=100");
         }
 
         /// <summary>
@@ -75,7 +82,7 @@ namespace NommoV2ProCustomerFWUpdater.Tests
         [Fact]
         public void PodThatRefusesTheFirmwareFails_CancelEnds()
         {
-            using (var wizard = new Wizard(Wizard.Versions("1.3.0.0", "1.2.0.0", "1.0.0.0") + "dfu SAMPLE-POD-F " + Wizard.Dfu + " refuse=1"))
+            using (var wizard = new Wizard(PodAloneBehind("SAMPLE-POD-F", "refuse=1")))
             {
                 OpenPodPage(wizard);
                 Assert.Contains(ResourceStr.updatefail, wizard.Answer(DialogResult.Cancel));
@@ -86,13 +93,7 @@ namespace NommoV2ProCustomerFWUpdater.Tests
         [Fact]
         public void PodHoldingPartOfAnOlderInitPacketGetsTheWholeNewOne()
         {
-            using (var wizard = new Wizard(Wizard.Versions("1.3.0.0", "1.2.0.0", "1.0.0.0") + "dfu SAMPLE-POD-E " + Wizard.Dfu + " stale=100"))
-            {
-                OpenPodPage(wizard);
-                Assert.Contains(ResourceStr.Done, wizard.Answer(DialogResult.OK));
-                wizard.WaitEnd();
-                AssertPodReceivedPackage(wizard, "SAMPLE-POD-E");
-            }
+            UpdateToDone("SAMPLE-POD-E", "stale=100");
         }
     }
 }

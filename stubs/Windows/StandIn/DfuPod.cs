@@ -33,7 +33,6 @@ namespace StandIn
         private bool badCrc;
         private bool refuse;
         private long loseAfter;
-        private long packetBytes;
 
         public DfuPod(ulong address, string name, Options options, string output)
             : base(address, name, options, output, options.Uuid(1), options.Uuid(2))
@@ -67,10 +66,9 @@ namespace StandIn
             {
                 current.AddRange(data);
                 Count(data.Length);
-                packetBytes += data.Length;
                 return;
             }
-            if (loseAfter >= 0 && packetBytes >= loseAfter)
+            if (loseAfter >= 0 && Counted >= loseAfter)
             {
                 loseAfter = -1;
                 Report("loses a command");

@@ -100,6 +100,11 @@ namespace StandIn
         }
 
         /// <summary>
+        /// The bytes of data received so far.
+        /// </summary>
+        protected long Counted => counted;
+
+        /// <summary>
         /// Counts data received; false once the device has stopped answering.
         /// </summary>
         protected bool Count(int bytes)

@@ -42,7 +42,7 @@ namespace NommoV2ProCustomerFWUpdater
             this.labelStep1 = new System.Windows.Forms.Label();
             this.label_cur_ver2 = new System.Windows.Forms.Label();
             this.label_target_ver2 = new System.Windows.Forms.Label();            
-            this.button001 = new CustomerFirmwareUpdater.MyButton();
+            this.buttonExit = new CustomerFirmwareUpdater.MyButton();
             this.buttonCancel = new CustomerFirmwareUpdater.MyButton();
             this.buttonNext = new CustomerFirmwareUpdater.MyButton();
             this.label_cur_ver3 = new System.Windows.Forms.Label();
@@ -206,30 +206,30 @@ namespace NommoV2ProCustomerFWUpdater
             this.label_target_ver2.TextAlign = System.Drawing.ContentAlignment.MiddleLeft;
             this.label_target_ver2.Visible = false;
             // 
-            // button001
+            // buttonExit
             // 
-            this.button001.AutoSize = true;
-            this.button001.BackColor = System.Drawing.Color.FromArgb(((int)(((byte)(34)))), ((int)(((byte)(34)))), ((int)(((byte)(34)))));
-            this.button001.BackgroundImage = global::NommoV2ProCustomerFWUpdater.Properties.Resources.button_cancel_normal;
-            this.button001.BackgroundImageLayout = System.Windows.Forms.ImageLayout.Stretch;
-            this.button001.Cursor = System.Windows.Forms.Cursors.Default;
-            this.button001.EnabledSet = true;
-            this.button001.FlatAppearance.BorderSize = 0;
-            this.button001.FlatStyle = System.Windows.Forms.FlatStyle.Flat;
-            this.button001.Font = new System.Drawing.Font("Microsoft Sans Serif", 11.2F);
-            this.button001.ForeColor = System.Drawing.Color.Black;
-            this.button001.ImeMode = System.Windows.Forms.ImeMode.NoControl;
-            this.button001.Location = new System.Drawing.Point(369, 615);
-            this.button001.Margin = new System.Windows.Forms.Padding(0);
-            this.button001.Name = "button001";
-            this.button001.Size = new System.Drawing.Size(90, 28);
-            this.button001.TabIndex = 61;
-            this.button001.TabStop = false;
-            this.button001.Text = "CANCEL";
-            this.button001.UseVisualStyleBackColor = false;
-            this.button001.Click += new System.EventHandler(this.button001_Click);
-            this.button001.MouseEnter += new System.EventHandler(this.button001_MouseEnter);
-            this.button001.MouseLeave += new System.EventHandler(this.button001_MouseLeave);
+            this.buttonExit.AutoSize = true;
+            this.buttonExit.BackColor = System.Drawing.Color.FromArgb(((int)(((byte)(34)))), ((int)(((byte)(34)))), ((int)(((byte)(34)))));
+            this.buttonExit.BackgroundImage = global::NommoV2ProCustomerFWUpdater.Properties.Resources.button_cancel_normal;
+            this.buttonExit.BackgroundImageLayout = System.Windows.Forms.ImageLayout.Stretch;
+            this.buttonExit.Cursor = System.Windows.Forms.Cursors.Default;
+            this.buttonExit.EnabledSet = true;
+            this.buttonExit.FlatAppearance.BorderSize = 0;
+            this.buttonExit.FlatStyle = System.Windows.Forms.FlatStyle.Flat;
+            this.buttonExit.Font = new System.Drawing.Font("Microsoft Sans Serif", 11.2F);
+            this.buttonExit.ForeColor = System.Drawing.Color.Black;
+            this.buttonExit.ImeMode = System.Windows.Forms.ImeMode.NoControl;
+            this.buttonExit.Location = new System.Drawing.Point(369, 615);
+            this.buttonExit.Margin = new System.Windows.Forms.Padding(0);
+            this.buttonExit.Name = "buttonExit";
+            this.buttonExit.Size = new System.Drawing.Size(90, 28);
+            this.buttonExit.TabIndex = 61;
+            this.buttonExit.TabStop = false;
+            this.buttonExit.Text = "CANCEL";
+            this.buttonExit.UseVisualStyleBackColor = false;
+            this.buttonExit.Click += new System.EventHandler(this.buttonExit_Click);
+            this.buttonExit.MouseEnter += new System.EventHandler(this.buttonExit_MouseEnter);
+            this.buttonExit.MouseLeave += new System.EventHandler(this.buttonExit_MouseLeave);
             // 
             // buttonCancel
             // 
@@ -322,7 +322,7 @@ namespace NommoV2ProCustomerFWUpdater
             this.Controls.Add(this.label_target_ver3);
             this.Controls.Add(this.label_cur_ver2);
             this.Controls.Add(this.label_target_ver2);
-            this.Controls.Add(this.button001);
+            this.Controls.Add(this.buttonExit);
             this.Controls.Add(this.labelStep1);
             this.Controls.Add(this.labelHeader);
             this.Controls.Add(this.labelStep2);
@@ -367,7 +367,7 @@ namespace NommoV2ProCustomerFWUpdater
         private System.Windows.Forms.Label labelStep3;
         private System.ComponentModel.BackgroundWorker backgroundWorker_transfer_timeout;
         private System.Windows.Forms.Label labelStep1;
-        private CustomerFirmwareUpdater.MyButton button001;
+        private CustomerFirmwareUpdater.MyButton buttonExit;
         private System.Windows.Forms.Label label_cur_ver2;
         private System.Windows.Forms.Label label_target_ver2;
         private System.Windows.Forms.Label label_cur_ver3;

@@ -269,9 +269,9 @@ namespace NommoV2ProCustomerFWUpdater
         void OnInitialization()
         {
             this.BackgroundImage = NommoV2ProCustomerFWUpdater.Properties.Resources.JolinT1_Screen_1;
-            button001.Text = Localization.ResourceStr.cancel;
+            buttonExit.Text = Localization.ResourceStr.cancel;
 
-            button001.Visible = false;
+            buttonExit.Visible = false;
             label_cur_ver1.Visible = false;
             label_target_ver1.Visible = false;
 
@@ -356,7 +356,7 @@ namespace NommoV2ProCustomerFWUpdater
             buttonNext.Location = new Point(this.Size.Width - buttonNext.Width - 40, this.Size.Height - buttonNext.Height - Common.hspacebtnbottom);
             buttonCancel.Location = new Point(buttonNext.Location.X - Common.wspacebutton - buttonCancel.Width, buttonNext.Location.Y);
             
-            button001.Location = new Point(buttonNext.Location.X - Common.wspacebutton - buttonCancel.Width - button001.Width - 15, buttonNext.Location.Y);
+            buttonExit.Location = new Point(buttonNext.Location.X - Common.wspacebutton - buttonCancel.Width - buttonExit.Width - 15, buttonNext.Location.Y);
         }
 
         /// <summary>
@@ -388,7 +388,7 @@ namespace NommoV2ProCustomerFWUpdater
             {
                 OnInitialization();
                 buttonCancel.Text = Localization.ResourceStr.cancel;
-                button001.Visible = false;
+                buttonExit.Visible = false;
             }
             else
             {
@@ -601,7 +601,7 @@ namespace NommoV2ProCustomerFWUpdater
                             // when the speaker flow closes with the button.
                             ixtelin.setAutoToSleepMode(Common.updateInfo.HID_VID, Common.updateInfo.HID_PID, false);//for update.
                             System.Threading.Thread.Sleep(50);
-                            button001.Visible = false;
+                            buttonExit.Visible = false;
                             buttonCancel.Text = Localization.ResourceStr.cancel;
                             compare_with_version();
                         }
@@ -614,13 +614,13 @@ namespace NommoV2ProCustomerFWUpdater
                             label_cur_ver2.Visible = false;
                             label_target_ver2.Visible = false;
 
-                            button001.Visible = true;
+                            buttonExit.Visible = true;
                             buttonCancel.Visible = true;
 
-                            button001.Text = Localization.ResourceStr.cancel;
+                            buttonExit.Text = Localization.ResourceStr.cancel;
                             buttonCancel.Text = Localization.ResourceStr.back;
                             buttonCancel.BackgroundImage = NommoV2ProCustomerFWUpdater.Properties.Resources.button_cancel_normal;
-                            button001.BackgroundImage = NommoV2ProCustomerFWUpdater.Properties.Resources.button_cancel_normal;
+                            buttonExit.BackgroundImage = NommoV2ProCustomerFWUpdater.Properties.Resources.button_cancel_normal;
                         }
                     }
                     else
@@ -633,13 +633,13 @@ namespace NommoV2ProCustomerFWUpdater
                         label_cur_ver2.Visible = false;
                         label_target_ver2.Visible = false;
 
-                        button001.Visible = true;
+                        buttonExit.Visible = true;
                         buttonCancel.Visible = true;
 
-                        button001.Text = Localization.ResourceStr.cancel;
+                        buttonExit.Text = Localization.ResourceStr.cancel;
                         buttonCancel.Text = Localization.ResourceStr.back;
                         buttonCancel.BackgroundImage = NommoV2ProCustomerFWUpdater.Properties.Resources.button_cancel_normal;
-                        button001.BackgroundImage = NommoV2ProCustomerFWUpdater.Properties.Resources.button_cancel_normal;
+                        buttonExit.BackgroundImage = NommoV2ProCustomerFWUpdater.Properties.Resources.button_cancel_normal;
                     }
                 }
             }
@@ -1655,21 +1655,21 @@ namespace NommoV2ProCustomerFWUpdater
 
         }
 
-        private void button001_Click(object sender, EventArgs e)
+        private void buttonExit_Click(object sender, EventArgs e)
         {
-            button001.BackgroundImage = NommoV2ProCustomerFWUpdater.Properties.Resources.button_cancel_clicked;
+            buttonExit.BackgroundImage = NommoV2ProCustomerFWUpdater.Properties.Resources.button_cancel_clicked;
             Common.NextPage = PageIndex.Close;
             this.Close();
         }
 
-        private void button001_MouseEnter(object sender, EventArgs e)
+        private void buttonExit_MouseEnter(object sender, EventArgs e)
         {
-            button001.BackgroundImage = NommoV2ProCustomerFWUpdater.Properties.Resources.button_cancel_hover;
+            buttonExit.BackgroundImage = NommoV2ProCustomerFWUpdater.Properties.Resources.button_cancel_hover;
         }
 
-        private void button001_MouseLeave(object sender, EventArgs e)
+        private void buttonExit_MouseLeave(object sender, EventArgs e)
         {
-            button001.BackgroundImage = NommoV2ProCustomerFWUpdater.Properties.Resources.button_cancel_normal;
+            buttonExit.BackgroundImage = NommoV2ProCustomerFWUpdater.Properties.Resources.button_cancel_normal;
         }
 
 

@@ -25,14 +25,14 @@ namespace NommoV2ProCustomerFWUpdater.Tests
                 Wizard.Click(page, "buttonNext", ResourceStr.next);
                 Wizard.WaitUntil(() => Wizard.Text(page, "buttonCancel") == ResourceStr.back);
                 Assert.Equal(ResourceStr.insertpodbattery, Wizard.Text(page, "labelStep1"));
-                Assert.True(Wizard.Shows(page, "button001"));
+                Assert.True(Wizard.Shows(page, "buttonExit"));
 
                 Wizard.Click(page, "buttonCancel", ResourceStr.back);
                 Assert.Equal(ResourceStr.plugintopower, Wizard.Text(page, "labelStep1"));
                 Assert.Equal(ResourceStr.next, Wizard.Text(page, "buttonNext"));
                 Assert.False(wizard.Ended);
 
-                Wizard.Click(page, "button001", ResourceStr.cancel);
+                Wizard.Click(page, "buttonExit", ResourceStr.cancel);
                 wizard.WaitEnd();
             }
         }

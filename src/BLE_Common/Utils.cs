@@ -7,9 +7,7 @@ namespace BLE_Common
         /// </summary>
         public static int byteArrayToInt(byte[] b, int offset)
         {
-            int value = 0;
-            value = (b[offset++] & 0xFF) | ((b[offset++] & 0xFF) << 8) | ((b[offset++] & 0xFF) << 16) | ((b[offset++] & 0xFF) << 24);
-            return value;
+            return (b[offset++] & 0xFF) | ((b[offset++] & 0xFF) << 8) | ((b[offset++] & 0xFF) << 16) | ((b[offset++] & 0xFF) << 24);
         }
 
         /// <summary>
@@ -37,9 +35,7 @@ namespace BLE_Common
         /// </summary>
         public static int byteArrayToShort(byte[] b, int offset)
         {
-            int value = 0;
-            value = (int)(((b[offset++] & 0xFF)) | (b[offset++] & 0xFF) << 8);
-            return value;
+            return (b[offset++] & 0xFF) | ((b[offset++] & 0xFF) << 8);
         }
 
         public static int countZeroBit(byte[] bitmap)

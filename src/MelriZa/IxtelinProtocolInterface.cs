@@ -1,6 +1,5 @@
 using System;
 using System.Runtime.InteropServices;
-using System.Text;
 
 namespace MelriZa
 {
@@ -102,10 +101,9 @@ namespace MelriZa
             string fw_ver_str = string.Empty;
             try
             {
-                Int32 intVid = 0;
                 // Convert.ToInt32 with base 16 throws on bad hex or on null. The catch below turns
                 // that into an empty result.
-                intVid = Convert.ToInt32(sVID, 16);
+                Int32 intVid = Convert.ToInt32(sVID, 16);
                 Int32 intPid = Convert.ToInt32(sPID, 16);
                
                 // The cast keeps only the low 16 bits, so "1055A" becomes 0x055A rather than
@@ -164,8 +162,7 @@ namespace MelriZa
 
             try
             {
-                Int32 intVid = 0;
-                intVid = Convert.ToInt32(sVID, 16);
+                Int32 intVid = Convert.ToInt32(sVID, 16);
                 Int32 intPid = Convert.ToInt32(sPID, 16);
 
                 UInt16 iVid = (UInt16)intVid;
@@ -199,8 +196,7 @@ namespace MelriZa
         {
             try
             {
-                Int32 intVid = 0;
-                intVid = Convert.ToInt32(sVID, 16);
+                Int32 intVid = Convert.ToInt32(sVID, 16);
                 Int32 intPid = Convert.ToInt32(sPID, 16);
 
                 UInt16 iVid = (UInt16)intVid;
@@ -244,8 +240,7 @@ namespace MelriZa
             try
             {
 
-                Int32 intVid = 0;
-                intVid = Convert.ToInt32(sVID, 16);
+                Int32 intVid = Convert.ToInt32(sVID, 16);
                 Int32 intPid = Convert.ToInt32(sPID, 16);
 
                 UInt16 iVid = (UInt16)intVid;
@@ -291,8 +286,7 @@ namespace MelriZa
         {
             try
             {
-                Int32 intVid = 0;
-                intVid = Convert.ToInt32(sVID, 16);
+                Int32 intVid = Convert.ToInt32(sVID, 16);
                 Int32 intPid = Convert.ToInt32(sPID, 16);
 
                 UInt16 iVid = (UInt16)intVid;
@@ -330,8 +324,7 @@ namespace MelriZa
         {
             try
             {
-                Int32 intVid = 0;
-                intVid = Convert.ToInt32(sVID, 16);
+                Int32 intVid = Convert.ToInt32(sVID, 16);
                 Int32 intPid = Convert.ToInt32(sPID, 16);
 
                 UInt16 iVid = (UInt16)intVid;
@@ -372,8 +365,7 @@ namespace MelriZa
         {
             try
             {
-                Int32 intVid = 0;
-                intVid = Convert.ToInt32(sVID, 16);
+                Int32 intVid = Convert.ToInt32(sVID, 16);
                 Int32 intPid = Convert.ToInt32(sPID, 16);
 
                 UInt16 iVid = (UInt16)intVid;
@@ -411,8 +403,7 @@ namespace MelriZa
         {
             try
             {
-                Int32 intVid = 0;
-                intVid = Convert.ToInt32(sVID, 16);
+                Int32 intVid = Convert.ToInt32(sVID, 16);
                 Int32 intPid = Convert.ToInt32(sPID, 16);
 
                 UInt16 iVid = (UInt16)intVid;
@@ -448,8 +439,7 @@ namespace MelriZa
         {
             try
             {
-                Int32 intVid = 0;
-                intVid = Convert.ToInt32(sVID, 16);
+                Int32 intVid = Convert.ToInt32(sVID, 16);
                 Int32 intPid = Convert.ToInt32(sPID, 16);
 
                 UInt16 iVid = (UInt16)intVid;
@@ -488,8 +478,7 @@ namespace MelriZa
         {
             try
             {
-                Int32 intVid = 0;
-                intVid = Convert.ToInt32(sVID, 16);
+                Int32 intVid = Convert.ToInt32(sVID, 16);
                 Int32 intPid = Convert.ToInt32(sPID, 16);
 
                 UInt16 iVid = (UInt16)intVid;
@@ -530,8 +519,7 @@ namespace MelriZa
         {
             try
             {
-                Int32 intVid = 0;
-                intVid = Convert.ToInt32(sVID, 16);
+                Int32 intVid = Convert.ToInt32(sVID, 16);
                 Int32 intPid = Convert.ToInt32(sPID, 16);
 
                 UInt16 iVid = (UInt16)intVid;
@@ -576,8 +564,7 @@ namespace MelriZa
         {
             try
             {
-                Int32 intVid = 0;
-                intVid = Convert.ToInt32(sVID, 16);
+                Int32 intVid = Convert.ToInt32(sVID, 16);
                 Int32 intPid = Convert.ToInt32(sPID, 16);
 
                 UInt16 iVid = (UInt16)intVid;
@@ -622,8 +609,7 @@ namespace MelriZa
         {
             try
             {
-                Int32 intVid = 0;
-                intVid = Convert.ToInt32(sVID, 16);
+                Int32 intVid = Convert.ToInt32(sVID, 16);
                 Int32 intPid = Convert.ToInt32(sPID, 16);
 
                 UInt16 iVid = (UInt16)intVid;
@@ -665,8 +651,7 @@ namespace MelriZa
         {
             try
             {
-                Int32 intVid = 0;
-                intVid = Convert.ToInt32(sVID, 16);
+                Int32 intVid = Convert.ToInt32(sVID, 16);
                 Int32 intPid = Convert.ToInt32(sPID, 16);
 
                 UInt16 iVid = (UInt16)intVid;
@@ -701,8 +686,7 @@ namespace MelriZa
         {
             try
             {
-                Int32 intVid = 0;
-                intVid = Convert.ToInt32(sVID, 16);
+                Int32 intVid = Convert.ToInt32(sVID, 16);
                 Int32 intPid = Convert.ToInt32(sPID, 16);
 
                 UInt16 iVid = (UInt16)intVid;
@@ -741,8 +725,7 @@ namespace MelriZa
         {
             try
             {
-                Int32 intVid = 0;
-                intVid = Convert.ToInt32(sVID, 16);
+                Int32 intVid = Convert.ToInt32(sVID, 16);
                 Int32 intPid = Convert.ToInt32(sPID, 16);
 
                 UInt16 iVid = (UInt16)intVid;
@@ -780,8 +763,7 @@ namespace MelriZa
         {
             try
             {
-                Int32 intVid = 0;
-                intVid = Convert.ToInt32(sVID, 16);
+                Int32 intVid = Convert.ToInt32(sVID, 16);
                 Int32 intPid = Convert.ToInt32(sPID, 16);
 
                 UInt16 iVid = (UInt16)intVid;
@@ -816,8 +798,7 @@ namespace MelriZa
         {
             try
             {
-                Int32 intVid = 0;
-                intVid = Convert.ToInt32(sVID, 16);
+                Int32 intVid = Convert.ToInt32(sVID, 16);
                 Int32 intPid = Convert.ToInt32(sPID, 16);
 
                 UInt16 iVid = (UInt16)intVid;
@@ -852,8 +833,7 @@ namespace MelriZa
         {
             try
             {
-                Int32 intVid = 0;
-                intVid = Convert.ToInt32(sVID, 16);
+                Int32 intVid = Convert.ToInt32(sVID, 16);
                 Int32 intPid = Convert.ToInt32(sPID, 16);
 
                 UInt16 iVid = (UInt16)intVid;

@@ -72,13 +72,10 @@ namespace MelriZa
             
             // The stored length must be boxed as a long, or the unboxing cast throws.
             dat_file_len = (long)resources.GetObject(INITDATALENGTH);
-            dat_file_data = new byte[dat_file_len];
-            // The array allocated on the previous line is replaced by the resource array, so the
-            // stored length is not enforced on the data.
+            // The stored length is not enforced on the data.
             dat_file_data = (byte[])resources.GetObject(INITIALDATA);
            
             bin_file_len = (long)resources.GetObject(RESOURCESLENGTH);
-            bin_data = new byte[bin_file_len];
             bin_data = (byte[])resources.GetObject(FWRESOURCES);
 
             System.Security.Cryptography.HashAlgorithm crc = new Crc32Algorithm();

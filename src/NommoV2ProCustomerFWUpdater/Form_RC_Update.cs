@@ -2,7 +2,6 @@ using System;
 using System.Diagnostics;
 using System.Drawing;
 using System.Threading;
-using System.Windows;
 using System.Windows.Forms;
 using Force.Crc32;
 using MelriZa;

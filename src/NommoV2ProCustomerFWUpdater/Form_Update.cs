@@ -7,11 +7,7 @@ using System.Diagnostics;
 using MelriZa;
 using CustomerFirmwareUpdater;
 using Windows.Devices.Bluetooth.GenericAttributeProfile;
-using Windows.Storage.Streams;
-using Windows.Security.Cryptography;
 using CustomProgressBar;
-using System.Resources;
-using System.Reflection;
 using Force.Crc32;
 
 namespace NommoV2ProCustomerFWUpdater
@@ -1002,8 +998,8 @@ namespace NommoV2ProCustomerFWUpdater
             subTLVs.Add(data);
             data = assembleTLV(3, mVRAM.Length, mVRAM);
             subTLVs.Add(data);
-            byte[] mode1 = new byte[1] { (byte)mode };
-            data = assembleTLV(4, 1, mode1);
+            byte[] otaMode = new byte[1] { (byte)mode };
+            data = assembleTLV(4, 1, otaMode);
             subTLVs.Add(data);
             byte[] feature = new byte[1] { 1 };
             data = assembleTLV(9, 1, feature);
@@ -1503,9 +1499,8 @@ namespace NommoV2ProCustomerFWUpdater
                 return null;
             }
             int[] indexes = BLE_Common.Utils.getZeroBitIndexMap(bitmap);
-            int length1 = indexes.Length;
             System.Collections.ArrayList list = new System.Collections.ArrayList();
-            for (int i = 0; i < length1; ++i)
+            for (int i = 0; i < indexes.Length; ++i)
             {
                 // Bytes of the requested window left from the start of this unit; zero or less
                 // means this unit and every later one lie outside the window.
@@ -1516,15 +1511,12 @@ namespace NommoV2ProCustomerFWUpdater
                 }
                 int pos = offset + (indexes[i] * mOtaUnits);
                 int size = remaining > mOtaUnits? mOtaUnits: remaining;
-                byte[] package = new byte[mOtaUnits];
                 if (bin.Length < (pos + size))
                 {
                     break;
                 }
-                Array.Copy(bin, pos, package, 0, size);
-
                 byte[] subpackage = new byte[size];
-                Array.Copy(package, 0, subpackage, 0, size);
+                Array.Copy(bin, pos, subpackage, 0, size);
                 list.Add(subpackage);
             }
             return list;
